@@ -54,7 +54,8 @@ namespace Inventory
                 switch (ListType)
                 {
                     case ListTypes.FullList:
-                    case ListTypes.CheckList:
+                    case ListTypes.SearchList:
+                    case ListTypes.OrderList:
                         LoadBooksList(items);
                         break;
                     case ListTypes.PlacesList:

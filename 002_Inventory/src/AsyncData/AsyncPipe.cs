@@ -37,6 +37,14 @@ namespace AsyncData
                 });
             }
         }
+        /// <summary>
+        /// Takes out every item that is queued now.
+        /// </summary>
+        public void Clear()
+        {
+            T item;
+            while (TryTake(out item)) { }
+        }
         private void StartPipeWorker()
         {
             Task.Factory.StartNew(() =>

@@ -18,5 +18,7 @@ namespace Inventory.Db
             get { return IsExist ? "да" : "нет"; }
         }
         public string ELsState { get; set; }
+        public string Name { get; set; }
+        public string Place { get; set; }
     }
 }
