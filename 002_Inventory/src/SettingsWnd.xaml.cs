@@ -116,6 +116,7 @@ namespace Inventory
             config.Ip = App.Config.Ip;
             config.AfiOffValue = App.Config.AfiOffValue;
             config.AfiOnValue = App.Config.AfiOnValue;
+            config.OneOpenMode = App.Config.OneOpenMode;
             App.TempConfig = config;
         }
     }

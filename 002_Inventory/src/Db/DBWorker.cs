@@ -134,7 +134,7 @@ namespace Inventory.Db
             // reconnect.
             OnStatusChanged(Reconnect());
 
-            foreach (var dbCommand in DbCommands)
+            foreach (var dbCommand in DbCommands.GetConsumingEnumerable())
             {
                 GetInfo(dbCommand);
             }

@@ -31,8 +31,8 @@ namespace Inventory.Db.ThreadWorker
                         // Type of usage is the high nibble of the first byte. For example, 0x11
                         // gives 1, which is Book.
                         var typeUsage = Convert.ToByte(firstByte[0]) >> 4;
-                        var complectNo = int.Parse(dmData.Substring(2, 2), NumberStyles.HexNumber);
-                        var complectCount = int.Parse(dmData.Substring(4, 2), NumberStyles.HexNumber);
+                        var complectCount = int.Parse(dmData.Substring(2, 2), NumberStyles.HexNumber);
+                        var complectNo = int.Parse(dmData.Substring(4, 2), NumberStyles.HexNumber);
                         var id = HexToString(dmData.Substring(6, 32)).TrimEnd('\0').TrimEnd(' ');
                         var country = HexToString(dmData.Substring(42, 4));
                         // ISIL takes everything after offset 46, so its length depends on how many

@@ -228,7 +228,7 @@ namespace Inventory.Db.ThreadWorker
         /// </summary>
         private void DmThreadWorks()
         {
-            foreach (var dmCommand in DmWriteCommands)
+            foreach (var dmCommand in DmWriteCommands.GetConsumingEnumerable())
             {
                 if (successedDmWritedTags.Contains(dmCommand.Key)) continue;
                 if (WriteDm(dmCommand.Key, dmCommand.Value))
@@ -249,7 +249,7 @@ namespace Inventory.Db.ThreadWorker
         }
         private void EasThreadWorks()
         {
-            foreach (var sn in EasSetCommands)
+            foreach (var sn in EasSetCommands.GetConsumingEnumerable())
             {
                 if (successedEasSettedTags.Contains(sn)) continue;
                 // Tags not seen for more than 10 seconds are requeued instead of being written.
