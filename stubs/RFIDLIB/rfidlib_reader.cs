@@ -69,7 +69,7 @@ namespace RFIDLIB
                 var uids = Field.Uids();
                 if (uids == null) return Field.Failed;
                 Field.SetReports(reader, uids);
-                reader.Journal.AddRange(uids.Where(u => !reader.Journal.Contains(u)).Distinct());
+                reader.Journal.AddRange(uids.Where(u => !reader.Journal.Contains(u)).Distinct().ToList());
                 return Field.Ok;
             }
         }
