@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using Inventory;
@@ -84,6 +85,27 @@ namespace Tests
 
             File.Delete("settings.xml");
             Assert.Equal(defaults.GetValuesToSave(), Load().GetValuesToSave());
+        }
+
+        [Fact]
+        public void DoubleDefaultLoadsBackUnderADecimalComma()
+        {
+            var culture = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+            culture.NumberFormat.NumberDecimalSeparator = ",";
+            culture.NumberFormat.NumberGroupSeparator = " ";
+            var oldCulture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = culture;
+            try
+            {
+                var holder = new SettingsHolder(msg => { }, new FileSettings("settings.xml"));
+                Assert.Equal(0.5, holder.Get("Ratio", 0.5));
+                holder.Update();
+                Assert.Equal(0.5, new SettingsHolder(msg => { }, new FileSettings("settings.xml")).Get("Ratio", 0.0));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = oldCulture;
+            }
         }
 
         [Fact]

@@ -55,11 +55,13 @@ namespace Inventory.Settings
                 };
                 // FileMode.Create truncates the existing file, so an exception after this point
                 // can leave an empty or partial settings file.
-                var fs = new FileStream(file, FileMode.Create);
-                writer = XmlWriter.Create(fs, settings);
+                using (var fs = new FileStream(file, FileMode.Create))
+                {
+                    writer = XmlWriter.Create(fs, settings);
 
-                doc.Save(writer);
-                fs.Close();
+                    doc.Save(writer);
+                    fs.Close();
+                }
                 settingsholder.OnLog("Settings saved");
             }
             catch (Exception e)

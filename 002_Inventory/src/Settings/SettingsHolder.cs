@@ -45,7 +45,8 @@ namespace Inventory.Settings
         /// </summary>
         public void Set(string name, object value)
         {
-            var val = value.ToString();   
+            // Doubles are written with the invariant culture, as Get reads them.
+            var val = value is double ? ((double)value).ToString(NumberFormatInfo.InvariantInfo) : value.ToString();   
             if (Settings.ContainsKey(name))
             {
                 if (val != Settings[name])
@@ -224,15 +225,16 @@ namespace Inventory.Settings
                     Indent = true,
                     IndentChars = "    ",
                 };
-                var fs = new FileStream("settings.xml", FileMode.Create);
-                writer = XmlWriter.Create(fs, settings);
-                doc.Save(writer);
-                fs.Close();
+                using (var fs = new FileStream("settings.xml", FileMode.Create))
+                {
+                    writer = XmlWriter.Create(fs, settings);
+                    doc.Save(writer);
+                    fs.Close();
+                }
             }
-            catch
+            catch (Exception e)
             {
-
-
+                OnLog("Error: Settings not saved (" + e.Message + ")");
             }
 
 
