@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Inventory;
 using Inventory.Db;
+using Inventory.Db.ThreadWorker;
 using Xunit;
 
 namespace Tests
@@ -24,6 +25,16 @@ namespace Tests
         {
             var data = Enumerable.Range(0, hex.Length / 2).Select(i => Convert.ToByte(hex.Substring(i * 2, 2), 16)).ToArray();
             Assert.Equal(id, SpecDmMode.GetBookId(data));
+        }
+    }
+
+    public class DmWorkTests
+    {
+        [Fact]
+        public void CrcCoversEachByteOfTheTagData()
+        {
+            // DMParse hands each byte of the tag as one char, 0x80 and above included.
+            Assert.Equal("2dda", DmWork.Crc16DMHexGet("\u0011\u0080\u00C0\u00FF"));
         }
     }
 

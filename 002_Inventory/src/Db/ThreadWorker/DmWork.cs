@@ -95,9 +95,9 @@ namespace Inventory.Db.ThreadWorker
         private static int Crc16Get(string aBuff, int aPoly, int aInit)
         {
             int crc = aInit;
-            var bytes = Encoding.Default.GetBytes(aBuff);
-            // Loops over string characters but indexes the encoded bytes, so both lengths are
-            // assumed to be equal.
+            // Each char stands for one byte of the tag, so ISO-8859-1 gives those bytes back as
+            // they are, one per char.
+            var bytes = Encoding.GetEncoding(28591).GetBytes(aBuff);
             for (int i = 0; i < aBuff.Length; i++)
             {
                 crc ^= bytes[i] << 8;
