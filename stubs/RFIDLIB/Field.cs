@@ -58,6 +58,10 @@ namespace RFIDLIB
         public static readonly Dictionary<UIntPtr, Reader> Readers = new Dictionary<UIntPtr, Reader>();
         public static readonly Dictionary<UIntPtr, string> Reports = new Dictionary<UIntPtr, string>();
         /// <summary>
+        /// Inventory parameter lists not yet destroyed.
+        /// </summary>
+        public static readonly HashSet<UIntPtr> Nodes = new HashSet<UIntPtr>();
+        /// <summary>
         /// Connected tags: handle to reader handle and UID.
         /// </summary>
         public static readonly Dictionary<UIntPtr, KeyValuePair<UIntPtr, string>> Tags = new Dictionary<UIntPtr, KeyValuePair<UIntPtr, string>>();

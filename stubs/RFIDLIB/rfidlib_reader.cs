@@ -54,7 +54,17 @@ namespace RFIDLIB
 
         public static UIntPtr RDR_CreateInvenParamSpecList()
         {
-            return Field.NewHandle();
+            lock (Field.Sync)
+            {
+                var node = Field.NewHandle();
+                Field.Nodes.Add(node);
+                return node;
+            }
+        }
+
+        public static int DNODE_Destroy(UIntPtr node)
+        {
+            lock (Field.Sync) return Field.Nodes.Remove(node) ? Field.Ok : Field.Failed;
         }
 
         /// <summary>

@@ -82,6 +82,7 @@ namespace Inventory.Lanrovo
                     invenParamSpecList1 = rfidlib_reader.RDR_CreateInvenParamSpecList();
                     rfidlib_aip_iso15693.ISO15693_CreateInvenParam(invenParamSpecList1, 0, 0, 0, 0);
                     int ret = rfidlib_reader.RDR_TagInventory(hreader, 1, 1, new byte[1] { 0x01 }, invenParamSpecList1);
+                    if (invenParamSpecList1 != UIntPtr.Zero) rfidlib_reader.DNODE_Destroy(invenParamSpecList1);
                     // A result of -21 is still treated as usable, so any reports gathered are
                     // read.
                     if (ret != 0 && ret != -21)
@@ -135,6 +136,7 @@ namespace Inventory.Lanrovo
                     UIntPtr invenParam = rfidlib_aip_iso15693.ISO15693_CreateInvenParam(invenParamSpecList, 0, 0, 0, 0);
                 }
                 int ret = rfidlib_reader.RDR_TagInventory(hreader, 1, 1, new byte[1] { 0x01 }, invenParamSpecList);
+                if (invenParamSpecList != UIntPtr.Zero) rfidlib_reader.DNODE_Destroy(invenParamSpecList);
 
                 if (ret == 0 || ret == -21)
                 {
@@ -246,8 +248,8 @@ namespace Inventory.Lanrovo
                 var ret = rfidlib_aip_iso15693.ISO15693_ReadMultiBlocks(hreader, conTag, 0, 0, blockCount,
                     ref pMultiBlocksRet, dataBuff, bufferLen, ref pRetBlocksNumber);
 
-                if (ret != 0) return string.Empty;
                 rfidlib_reader.RDR_TagDisconnect(hreader, conTag);
+                if (ret != 0) return string.Empty;
             }
             // Converts only as many bytes as the reader reports returned.
             return BitConverter.ToString(dataBuff, 0, (int)pRetBlocksNumber).Replace("-", string.Empty);
@@ -266,7 +268,8 @@ namespace Inventory.Lanrovo
             dmBytes.AddRange(Encoding.Default.GetBytes(dmData.Id.PadRight(16, '\0')));
             dmBytes.AddRange(Encoding.Default.GetBytes(dmData.Country.PadRight(2, '\0')));
             dmBytes.AddRange(Encoding.Default.GetBytes(dmData.Isil.PadRight(11, '\0')));
-            var crc = DmWork.Crc16DMHexGet(Encoding.Default.GetString(dmBytes.ToArray()));
+            // One char a byte, as DMParse hands the tag data to the CRC.
+            var crc = DmWork.Crc16DMHexGet(Encoding.GetEncoding(28591).GetString(dmBytes.ToArray()));
             // The CRC bytes are inserted at offset 19, right after the 16-byte id. This matches
             // the offset-38 hex position that DMParse checks.
             dmBytes.InsertRange(19, Enumerable.Range(0, crc.Length).Where(x => x % 2 == 0)
@@ -279,6 +282,7 @@ namespace Inventory.Lanrovo
             lock (App.readerLocker)
             {
                 var ret = rfidlib_aip_iso15693.ISO15693_WriteMultipleBlocks(hreader, conTag, 0, 9, outData, (uint)outData.Length);
+                rfidlib_reader.RDR_TagDisconnect(hreader, conTag);
                 return ret == 0;
 
             }

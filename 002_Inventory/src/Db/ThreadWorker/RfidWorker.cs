@@ -36,8 +36,10 @@ namespace Inventory.Db.ThreadWorker
         private HashSet<string> sendedDm = new HashSet<string>();
         private HashSet<string> readedEasTags = new HashSet<string>();
         private HashSet<string> successedEasSettedTags = new HashSet<string>();
-        private HashSet<string> successedDmWritedTags = new HashSet<string>();
-        private Dictionary<string, DateTime> tagsWithReadDate = new Dictionary<string, DateTime>();
+        // Read and written by the polling and data-writing threads; the read dates by the polling
+        // and anti-theft threads.
+        private ConcurrentDictionary<string, bool> successedDmWritedTags = new ConcurrentDictionary<string, bool>();
+        private ConcurrentDictionary<string, DateTime> tagsWithReadDate = new ConcurrentDictionary<string, DateTime>();
         public RfidWorker()
         {
             rfidThread = new Thread(RfidWorks) { IsBackground = true };
@@ -97,13 +99,15 @@ namespace Inventory.Db.ThreadWorker
             readedEasTags.Clear();
         }
         /// <summary>
-        /// Clearing the sent sets lets tags be queued again after restart.
+        /// Clearing the sent sets lets tags be queued again after restart. The polling thread is
+        /// waited for, so that a Start right after cannot leave it running beside the new one.
         /// </summary>
         public RfidWorker Stop()
         {
             isStarted = false;
             try
             {
+                rfidThread.Join();
                 sendedDm.Clear();
                 sendedEas.Clear();
                 dmThread?.Abort();
@@ -133,7 +137,7 @@ namespace Inventory.Db.ThreadWorker
             }
             catch (Exception)
             {
-
+                isError = true;
             }
         }
         private void RfidWorks()
@@ -185,7 +189,7 @@ namespace Inventory.Db.ThreadWorker
 
 
             if (App.SnDms.ContainsKey(tag)
-                && (!App.Config.WriteDm || successedDmWritedTags.Contains(tag)))
+                && (!App.Config.WriteDm || successedDmWritedTags.ContainsKey(tag)))
             {
                 return new TagInfo() { Sn = tag, IsDmUsed = true, Dm = App.SnDms[tag], Eas = eas, DmWasChanged = true };
             }
@@ -213,7 +217,7 @@ namespace Inventory.Db.ThreadWorker
                     DmWriteCommands.Push(new KeyValuePair<string, Dm>(tag, writeDm));
                     sendedDm.Add(tag);
                 }
-                else successedDmWritedTags.Add(tag);
+                else successedDmWritedTags[tag] = true;
             }
             // Only New, Book and Loading usage types are passed on.
             if (!(dm.TypeUsage != TypeUsage.Book && dm.TypeUsage != TypeUsage.New) || dm.TypeUsage == TypeUsage.Loading) return new TagInfo() { Sn = tag, IsDmUsed = true, Dm = dm.Id, Eas = eas, DmWasChanged = isDmSetted };
@@ -230,11 +234,11 @@ namespace Inventory.Db.ThreadWorker
         {
             foreach (var dmCommand in DmWriteCommands.GetConsumingEnumerable())
             {
-                if (successedDmWritedTags.Contains(dmCommand.Key)) continue;
+                if (successedDmWritedTags.ContainsKey(dmCommand.Key)) continue;
                 if (WriteDm(dmCommand.Key, dmCommand.Value))
                 {
                     OnDmWrited(dmCommand.Key);
-                    successedDmWritedTags.Add(dmCommand.Key);
+                    successedDmWritedTags[dmCommand.Key] = true;
                 }
                 else DmWriteCommands.Push(dmCommand);
             }
