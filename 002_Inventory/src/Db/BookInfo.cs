@@ -55,8 +55,10 @@ namespace Inventory.Db
                 State = -1;
             var dueDateString = StringParser.GetField(response, "AH", 0);
             // The yyyyMMdd fallback runs only when general parsing fails and the text is exactly 8
-            // characters long.
-            if (dueDateString != string.Empty && !DateTime.TryParse(dueDateString, out DueDate) && dueDateString.Length == 8)
+            // characters long; otherwise an unparsable date keeps the default.
+            DateTime dueDate;
+            if (DateTime.TryParse(dueDateString, out dueDate)) DueDate = dueDate;
+            else if (dueDateString.Length == 8)
             {
                 try
                 {

@@ -62,10 +62,11 @@ namespace Inventory.Db
                     currentSocket.Receive(buffer);
                     response = App.Config.Enc.GetString(buffer).TrimEnd('\0', '\r', '\n');
                 }
-                catch { }
+                catch { currentSocket.Close(); }
             }
             // On any socket failure the response stays empty, and ParseResponse rejects it through
-            // its length check.
+            // its length check. The socket is closed, so that an answer coming after the timeout is
+            // not read as the answer to the next command.
             return command.ParseResponse(response);
         }
 
@@ -74,7 +75,7 @@ namespace Inventory.Db
             try
             {
                 if (socket == null) return;
-                if (socket.Connected) socket.Close();
+                socket.Close();
                 socket = null;
             }
             catch { }

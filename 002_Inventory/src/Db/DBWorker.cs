@@ -131,8 +131,8 @@ namespace Inventory.Db
         private void DBWorks()
         {
             // The connection is attempted once when the thread starts; commands taken later do not
-            // reconnect.
-            OnStatusChanged(Reconnect());
+            // reconnect. Reconnect reports the status itself.
+            Reconnect();
 
             foreach (var dbCommand in DbCommands.GetConsumingEnumerable())
             {
