@@ -54,7 +54,8 @@ namespace Inventory
             var ex = e.Exception;
 
             // Marking the exception handled keeps the application running after an error on the UI
-            // thread.
+            // thread; the error is shown.
+            MessageBox.Show(ex.Message);
             e.Handled = true;
         }
     }

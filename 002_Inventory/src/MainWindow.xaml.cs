@@ -480,13 +480,14 @@ namespace Inventory
                     if (_settedEasSns.Contains(tag.Sn))
                     {
                         tag.EasWasChanged = true;
-                        EasChangedCount = ReadedTags.Count(x => x.EasWasChanged);
                     }
                     EasToChangeCount += 1;
                     _tags.Add(tag.Sn);
                 }
                 if (App.Config.WriteDm) WritedDmCount = ReadedTags.Count(x => x.DmWasChanged);
                 newTag = tag;
+                // Counted once newTag has listed the tag.
+                if (needEasChange) EasChangedCount = ReadedTags.Count(x => x.EasWasChanged);
             }));
         }
 
@@ -567,19 +568,22 @@ namespace Inventory
             // Results are saved before any list is cleared below. Each name takes its own
             // DateTime.Now, so the three names can differ by a second. Dots stand in for colons,
             // which are not allowed in file names.
-            Save("inv_result_" + DateTime.Now.ToString("dd.MM.yyyy HH.mm.ss") + ".txt", ReadedTags.Select(t => t.Id));
+            bool isSaved = Save("inv_result_" + DateTime.Now.ToString("dd.MM.yyyy HH.mm.ss") + ".txt", ReadedTags.Select(t => t.Id));
             List<string> found = TagsToFind.Select(f => f.Id).Intersect(ReadedTags.Select(t => t.Id)).ToList();
             // Search and order result files are written only when at least one of those books was
             // read.
             if (found.Count > 0)
             {
-                Save("search_result_" + DateTime.Now.ToString("dd.MM.yyyy HH.mm.ss") + ".txt", found);
+                isSaved &= Save("search_result_" + DateTime.Now.ToString("dd.MM.yyyy HH.mm.ss") + ".txt", found);
             }
             List<string> ordered = TagsToOrder.Select(f => f.Id).Intersect(ReadedTags.Select(t => t.Id)).ToList();
             if (ordered.Count > 0)
             {
-                Save("orders_result_" + DateTime.Now.ToString("dd.MM.yyyy HH.mm.ss") + ".txt", ordered);
+                isSaved &= Save("orders_result_" + DateTime.Now.ToString("dd.MM.yyyy HH.mm.ss") + ".txt", ordered);
             }
+            // A result that could not be written keeps the inventory running with its tags, so that
+            // it can be stopped and saved again.
+            if (!isSaved) return;
             InvState = InventoryState.Stoped;
             rfidWorker?.StopInventory();
             CanLoadSerials = true;
@@ -731,7 +735,7 @@ namespace Inventory
 
         /// <summary>
         /// Writes one line per item to Inv under the current directory, creating the folder and
-        /// overwriting a file of the same name. Any error gives false.
+        /// overwriting a file of the same name. Any error is shown and gives false.
         /// </summary>
         private bool Save(string fileName, IEnumerable<string> source)
         {
@@ -750,8 +754,9 @@ namespace Inventory
                 }
                 return true;
             }
-            catch
+            catch (Exception ex)
             {
+                MessageBox.Show(ex.Message);
                 return false;
             }
         }

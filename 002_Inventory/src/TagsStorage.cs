@@ -48,7 +48,7 @@ namespace Inventory
                 foundedTag.DmWasChanged = tag.DmWasChanged;
 
                 if (string.IsNullOrEmpty(foundedTag.RealName) && !string.IsNullOrEmpty(tag.RealName))
-                    foundedTag.Name = tag.Name;
+                    foundedTag.Name = tag.RealName;
 
                 return foundedTag;
             }
