@@ -1,6 +1,7 @@
 using System.Windows;
 using Inventory.Lanrovo;
 using Inventory.Db;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using Inventory.Db.ThreadWorker;
 using Inventory.Settings;
@@ -27,7 +28,10 @@ namespace Inventory
         /// An empty value means no place is chosen, which turns off place-mismatch styling.
         /// </summary>
         public static string CurrentPlace = "";
-        public static Dictionary<string, string> SnDms = new Dictionary<string, string>();
+        /// <summary>
+        /// Written on the UI thread while the polling thread reads it.
+        /// </summary>
+        public static ConcurrentDictionary<string, string> SnDms = new ConcurrentDictionary<string, string>();
 
         private void Application_Startup(object sender, StartupEventArgs e)
         {

@@ -205,7 +205,7 @@ namespace Inventory.Db.ThreadWorker
             }
             // Skips tags whose id already belongs to another serial, so that books from a
             // different reading room do not get mixed in.
-            if (App.SnDms.ContainsValue(dm.Id) && !App.SnDms.ContainsKey(tag)) return null;//чтобы книги из чужих ЧЗ не смешивались с книгами своей ЧЗ
+            if (App.SnDms.Values.Contains(dm.Id) && !App.SnDms.ContainsKey(tag)) return null;//чтобы книги из чужих ЧЗ не смешивались с книгами своей ЧЗ
 
             var isDmSetted = true;
             if (App.Config.WriteDm && !sendedDm.Contains(tag))
