@@ -2,7 +2,6 @@ using System.Windows;
 using Inventory.Lanrovo;
 using Inventory.Db;
 using System.Collections.Concurrent;
-using System.Collections.Generic;
 using Inventory.Db.ThreadWorker;
 using Inventory.Settings;
 using AsyncData;
