@@ -28,7 +28,7 @@ namespace Inventory.Lanrovo
             _afiOnValue = afiOnValue;
             _afiOffValue = afiOffValue;
             var assemblyFolder = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
-            int staus = rfidlib_reader.RDR_LoadReaderDrivers(assemblyFolder);
+            rfidlib_reader.RDR_LoadReaderDrivers(assemblyFolder);
         }
         public bool OpenReader()
         {
@@ -47,10 +47,9 @@ namespace Inventory.Lanrovo
                 try
                 {
                     byte[] versionInfo = new Byte[16];
-                    int buffer_LEN = (int)versionInfo.Length;
                     lock (App.readerLocker)
                     {
-                        return rfidlib_reader.RDR_ConfigBlockRead(hreader, 0x01, versionInfo, (uint)buffer_LEN) == 0;
+                        return rfidlib_reader.RDR_ConfigBlockRead(hreader, 0x01, versionInfo, (uint)versionInfo.Length) == 0;
                     }
                 }
                 catch
@@ -66,23 +65,22 @@ namespace Inventory.Lanrovo
             
             lock (App.readerLocker)
             {
-                int res1 = rfidlib_reader.RDR_Close(hreader);
+                rfidlib_reader.RDR_Close(hreader);
             }
             hreader = UIntPtr.Zero;
         }
         public List<string> GetTags1()
         {
             var tags = new List<string>();
-            byte[] AFI = new byte[16];
-            UIntPtr invenParamSpecList1 = UIntPtr.Zero;
+            UIntPtr invenParamSpecList = UIntPtr.Zero;
             lock (App.readerLocker)
             {
                 try
                 {
-                    invenParamSpecList1 = rfidlib_reader.RDR_CreateInvenParamSpecList();
-                    rfidlib_aip_iso15693.ISO15693_CreateInvenParam(invenParamSpecList1, 0, 0, 0, 0);
-                    int ret = rfidlib_reader.RDR_TagInventory(hreader, 1, 1, new byte[1] { 0x01 }, invenParamSpecList1);
-                    if (invenParamSpecList1 != UIntPtr.Zero) rfidlib_reader.DNODE_Destroy(invenParamSpecList1);
+                    invenParamSpecList = rfidlib_reader.RDR_CreateInvenParamSpecList();
+                    rfidlib_aip_iso15693.ISO15693_CreateInvenParam(invenParamSpecList, 0, 0, 0, 0);
+                    int ret = rfidlib_reader.RDR_TagInventory(hreader, 1, 1, new byte[1] { 0x01 }, invenParamSpecList);
+                    if (invenParamSpecList != UIntPtr.Zero) rfidlib_reader.DNODE_Destroy(invenParamSpecList);
                     // A result of -21 is still treated as usable, so any reports gathered are
                     // read.
                     if (ret != 0 && ret != -21)
@@ -95,16 +93,16 @@ namespace Inventory.Lanrovo
 
                     while (tagReport != UIntPtr.Zero)
                     {
-                        UInt32 startAddr1 = 0;
-                        UInt32 readBlockCount1 = 0;
-                        UInt32 dataBytesHaveRead1 = 0;
+                        UInt32 startAddr = 0;
+                        UInt32 readBlockCount = 0;
+                        UInt32 dataBytesHaveRead = 0;
                         Byte tagDataLength = 0x00;
                         // Each serial is 8 bytes, which is 16 hex characters.
-                        Byte[] tagData1 = new Byte[8];
-                        ret = rfidlib_aip_iso15693.ISO15693_ParseTagDataReport(tagReport, ref startAddr1, ref readBlockCount1, ref dataBytesHaveRead1, ref tagDataLength, tagData1);
+                        Byte[] tagData = new Byte[8];
+                        ret = rfidlib_aip_iso15693.ISO15693_ParseTagDataReport(tagReport, ref startAddr, ref readBlockCount, ref dataBytesHaveRead, ref tagDataLength, tagData);
                         if (ret == 0)
                         {
-                            string snStr = BitConverter.ToString(tagData1, 0, tagData1.Length).Replace("-", string.Empty);
+                            string snStr = BitConverter.ToString(tagData, 0, tagData.Length).Replace("-", string.Empty);
                             if (!tags.Contains(snStr)) tags.Add(snStr);
                         }
                         // 1 fetches the first report and 2 fetches the next; a zero pointer ends
@@ -133,7 +131,7 @@ namespace Inventory.Lanrovo
                 UIntPtr invenParamSpecList = rfidlib_reader.RDR_CreateInvenParamSpecList();
                 if (invenParamSpecList != UIntPtr.Zero)
                 {
-                    UIntPtr invenParam = rfidlib_aip_iso15693.ISO15693_CreateInvenParam(invenParamSpecList, 0, 0, 0, 0);
+                    rfidlib_aip_iso15693.ISO15693_CreateInvenParam(invenParamSpecList, 0, 0, 0, 0);
                 }
                 int ret = rfidlib_reader.RDR_TagInventory(hreader, 1, 1, new byte[1] { 0x01 }, invenParamSpecList);
                 if (invenParamSpecList != UIntPtr.Zero) rfidlib_reader.DNODE_Destroy(invenParamSpecList);
@@ -163,11 +161,11 @@ namespace Inventory.Lanrovo
             if (conTag == UIntPtr.Zero) return null;
             byte issued = 0x00;
             int ret = 0;
-            var afid = (byte)0x00;
-            var dsFID = (byte)0x00;
-            var blockSize = (uint)0;
-            var icRef = (uint)0;
-            var nBlocks = (byte)0;
+            byte afid = 0x00;
+            byte dsFID = 0x00;
+            uint blockSize = 0;
+            uint icRef = 0;
+            byte nBlocks = 0;
             lock (App.readerLocker)
             {
                 if (_isAfi)
@@ -210,7 +208,7 @@ namespace Inventory.Lanrovo
             var uids = StringToByteArrayFastest(sn);
             lock (App.readerLocker)
             {
-                int ret1 = rfidlib_aip_iso15693.ISO15693_Connect(hreader, 0x07, (byte)1, uids, ref pIDs);
+                rfidlib_aip_iso15693.ISO15693_Connect(hreader, 0x07, 1, uids, ref pIDs);
             }
             return pIDs;
         }
