@@ -40,13 +40,13 @@ namespace Inventory.Db
             BookName = StringParser.GetField(response, "AJ", 0);
 
             Owner = StringParser.GetField(response, "BG", 0);
-            var uri = StringParser.GetField(response, "CH", 0);
+            var itemProperties = StringParser.GetField(response, "CH", 0);
             // The CH field holds "::"-separated parts in the order shelf code, inventory number,
             // book type; missing parts keep their empty defaults.
-            var uressources = uri.Split(new[] { ":: " }, StringSplitOptions.None);
-            if (uressources.Length >= 1) Shifr = uressources[0];
-            if (uressources.Length >= 2) InvNumber = uressources[1];
-            if (uressources.Length >= 3) BookType = uressources[2];
+            var parts = itemProperties.Split(new[] { ":: " }, StringSplitOptions.None);
+            if (parts.Length >= 1) Shifr = parts[0];
+            if (parts.Length >= 2) InvNumber = parts[1];
+            if (parts.Length >= 3) BookType = parts[2];
 
             BookPlace = StringParser.GetField(response, "AQ", 0);
             // State is taken from the two characters right after the answer code, and -1 means

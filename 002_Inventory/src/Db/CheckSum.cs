@@ -20,9 +20,9 @@ namespace Inventory.Db
             sum = 65535 - sum + 1;
 
             //Блок преобразования к 16-ой системе
-            string buffer3 = sum.ToString("X4");
-            buffer3 = buffer3.Substring(buffer3.Length - 4, 4); //Отщепляем лишние символы слева
-            return (request + buffer3); //Возвращаем результат - сообщение в формате ASCII, дополненное AZ + чексумма
+            string checksum = sum.ToString("X4");
+            checksum = checksum.Substring(checksum.Length - 4, 4); //Отщепляем лишние символы слева
+            return (request + checksum); //Возвращаем результат - сообщение в формате ASCII, дополненное AZ + чексумма
         }
 
         public static bool IsCheckSumCorrect(string response)
@@ -32,12 +32,12 @@ namespace Inventory.Db
             {
                 // The first "AZ" in the text is taken as the marker, so an earlier "AZ" inside a
                 // field shifts where the checksum is read.
-                var dollarIndex = response.IndexOf("AZ");
-                if (dollarIndex < 0) return false;
+                var markerIndex = response.IndexOf("AZ");
+                if (markerIndex < 0) return false;
 
                 int sum = 0;
-                var checkString = response.Substring(dollarIndex + 2, 4);
-                var body = response.Substring(0, dollarIndex + 2);
+                var checkString = response.Substring(markerIndex + 2, 4);
+                var body = response.Substring(0, markerIndex + 2);
                 byte[] buffer = App.Config.Enc.GetBytes(body);
 
                 for (int i = 0; i < buffer.Length; i++)
@@ -45,10 +45,10 @@ namespace Inventory.Db
                 sum = 65535 - sum + 1;
 
                 //Блок преобразования к 16-ой системе
-                string buffer3 = sum.ToString("X4");
-                if (buffer3.Length > 4)
-                    buffer3 = buffer3.Substring(buffer3.Length - 4, 4); //Отщепляем лишние символы слева
-                return buffer3 == checkString;
+                string checksum = sum.ToString("X4");
+                if (checksum.Length > 4)
+                    checksum = checksum.Substring(checksum.Length - 4, 4); //Отщепляем лишние символы слева
+                return checksum == checkString;
             }
             catch { return false; }
         }

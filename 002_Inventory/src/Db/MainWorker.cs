@@ -18,15 +18,15 @@ namespace Inventory.Db
 
         public void AddTag(TagInfo tag)
         {
-            TagInfo a= Tagstore.AddSn(tag.Sn);
+            TagInfo storedTag = Tagstore.AddSn(tag.Sn);
             if (tag.IsDmUsed)
-                a = Tagstore.SetDM(tag.Sn,tag.Dm);
+                storedTag = Tagstore.SetDM(tag.Sn,tag.Dm);
             // A lookup is queued only while the tag still has its placeholder name and has an
             // identifier; an empty Id never reaches the server.
-            if (!string.IsNullOrEmpty(a.Id) && a.Name == "Загрузка данных о книге...")
+            if (!string.IsNullOrEmpty(storedTag.Id) && storedTag.Name == "Загрузка данных о книге...")
             {
-                Tagstore.OnUpdated(a);
-                DbWorker.DbCommands.Push(new DbCommand { Tag = a });
+                Tagstore.OnUpdated(storedTag);
+                DbWorker.DbCommands.Push(new DbCommand { Tag = storedTag });
             }
         }
         ~MainWorker()

@@ -56,11 +56,11 @@ namespace Inventory.Db
 
             for (int i = 0; i < count; i++)
             {
-                byte a = (byte)Convert.ToInt32(source.Substring(i * bitLength, bitLength), 2);
+                byte code = (byte)Convert.ToInt32(source.Substring(i * bitLength, bitLength), 2);
                 // For 5- and 6-bit codes, values below 48 are shifted up by 64, e.g. 1 becomes 65,
                 // 'A'.
-                if (bitLength < 7 && a < 48) a += 64;
-                result += Convert.ToChar(a);
+                if (bitLength < 7 && code < 48) code += 64;
+                result += Convert.ToChar(code);
 
             }
             return result;

@@ -19,16 +19,16 @@ namespace Inventory.Db
             }
             if (sectionPointer < 0) return "";
             sectionPointer += fieldId.Length;
-            var data2 = data.Substring(sectionPointer);
+            var rest = data.Substring(sectionPointer);
             int separator;
             // With a fixed length, separator is only tested against a negative value, so the
             // substring takes fieldLen characters from the value start.
             if (fieldLen > 0) separator = sectionPointer + fieldLen;
-            else separator = data2.IndexOf('|');
+            else separator = rest.IndexOf('|');
 
             // A variable-length field with no following '|' gives an empty string, so the last
             // field of a message cannot be read this way.
-            return separator < 0 ? "" : data2.Substring(0, fieldLen == 0 ? separator : fieldLen);
+            return separator < 0 ? "" : rest.Substring(0, fieldLen == 0 ? separator : fieldLen);
         }
     }
 }
