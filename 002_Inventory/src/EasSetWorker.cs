@@ -62,11 +62,11 @@ namespace Inventory
                 {
                     var tagSn = new StringBuilder(sn);
 
-                    var error = RfidEASSetPtr(tagSn, 1);
+                    var result = RfidEASSetPtr(tagSn, 1);
 
                     // The driver returns 1 on success; any other code or an exception counts as
                     // failure.
-                    return error == 1;
+                    return result == 1;
                 }
             }
             catch

@@ -58,23 +58,23 @@ namespace Inventory
             try
             {
                 // A null result counts as failure, so the command is queued again.
-                var dm2 = DmWork.SetValuesToWrite(dm);
-                if (dm2 != null)
+                var dmToWrite = DmWork.SetValuesToWrite(dm);
+                if (dmToWrite != null)
                 {
                     // When the same instance comes back, nothing is written and the command counts
                     // as done.
-                    if (dm == dm2) return true;
+                    if (dm == dmToWrite) return true;
 
                     lock (App.readerLocker)
                     {
                         var tagSn = new StringBuilder(sn);
                         // Fields are separated by semicolons with TypeUsage as its integer value,
                         // for example "1;2;3;Id;Country;Isil".
-                        var writeText = new StringBuilder($"{(int)dm2.TypeUsage};{dm2.ComplectNo};" + $"{dm2.ComplectCount};{dm2.Id};{dm2.Country};{dm2.Isil}");
+                        var writeText = new StringBuilder($"{(int)dmToWrite.TypeUsage};{dmToWrite.ComplectNo};" + $"{dmToWrite.ComplectCount};{dmToWrite.Id};{dmToWrite.Country};{dmToWrite.Isil}");
 
-                        var error = RfidDM15WritePtr(tagSn, writeText);
+                        var result = RfidDM15WritePtr(tagSn, writeText);
 
-                        return error == 1;
+                        return result == 1;
                     }
                 }
 

@@ -130,9 +130,9 @@ namespace Inventory.Db.ThreadWorker
                 List<string> tags = App.Reader.GetTags();
                 foreach (string tag in tags)
                 {
-                    TagInfo tagIfo = ParseTagData(tag);
-                    if (tagIfo == null) continue;
-                    TagStore.OnAdd(tagIfo);
+                    TagInfo tagInfo = ParseTagData(tag);
+                    if (tagInfo == null) continue;
+                    TagStore.OnAdd(tagInfo);
                 }
             }
             catch (Exception)
@@ -144,13 +144,13 @@ namespace Inventory.Db.ThreadWorker
         {
             // Polls more slowly when the anti-theft flag is checked, leaving reader time for the
             // set commands.
-            int mss = App.Config.CheckEas ? 500 : 200;
+            int sleepMs = App.Config.CheckEas ? 500 : 200;
             while (isStarted == true)
             {
                 try
                 {
                     GetSns();
-                    Thread.Sleep(mss);
+                    Thread.Sleep(sleepMs);
                 }
                 catch
                 {
