@@ -15,7 +15,7 @@ namespace Inventory {
         /// Resting background, matching the XAML default. The release and leave animations return
         /// to it.
         /// </summary>
-        private Brush br =
+        private Brush restingBrush =
             (SolidColorBrush)new BrushConverter().ConvertFrom("#26A0DA");
 
         public string Text {
@@ -32,9 +32,9 @@ namespace Inventory {
 
         public Brush BGround {
             get { return brd.Background; }
-            // Also stored in br so the release animation returns to this colour rather than the
-            // default.
-            set { brd.Background = value; br = value; }
+            // Also stored in restingBrush so the release animation returns to this colour rather than
+            // the default.
+            set { brd.Background = value; restingBrush = value; }
         }
 
         public double ISize {
@@ -52,8 +52,8 @@ namespace Inventory {
             // collapsed.
             set {
                 if (value) {
-                    Transform t = new RotateTransform();
-                    ((RotateTransform)t).Angle = 90;
+                    RotateTransform t = new RotateTransform();
+                    t.Angle = 90;
                     text.LayoutTransform = t;
                     cdImage.Width = new GridLength(0);
                 }
@@ -112,13 +112,13 @@ namespace Inventory {
         #endregion
 
         private void BrdPreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e) {
-            BeginBrushAnimation(br, Brushes.White, Brushes.White, Brushes.Black, new Duration(System.TimeSpan.FromMilliseconds(250)));
+            BeginBrushAnimation(restingBrush, Brushes.White, Brushes.White, Brushes.Black, new Duration(System.TimeSpan.FromMilliseconds(250)));
             // A recorded position marks a press inside this control.
             mouseDownPosition = e.GetPosition(this);
         }
 
         private void BrdPreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e) {
-            BeginBrushAnimation(Brushes.White, br, Brushes.Black, Brushes.White, new Duration(System.TimeSpan.FromMilliseconds(250)));
+            BeginBrushAnimation(Brushes.White, restingBrush, Brushes.Black, Brushes.White, new Duration(System.TimeSpan.FromMilliseconds(250)));
             // (0,0) means no press since the last release. A press with X or Y of zero or less
             // does not raise Click.
             if (mouseDownPosition.Y > 0 && mouseDownPosition.X > 0)
@@ -131,7 +131,7 @@ namespace Inventory {
             // This is a reference comparison. It is true only after the press animation has ended
             // on the Brushes.Black instance itself.
             if (text.Foreground == Brushes.Black)
-                BeginBrushAnimation(Brushes.White, br, Brushes.Black, Brushes.White, new Duration(System.TimeSpan.FromMilliseconds(250)));
+                BeginBrushAnimation(Brushes.White, restingBrush, Brushes.Black, Brushes.White, new Duration(System.TimeSpan.FromMilliseconds(250)));
         }
     }
 }

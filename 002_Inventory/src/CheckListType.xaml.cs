@@ -78,19 +78,18 @@ namespace Inventory
         /// "123;Title;Shelf 4" gives Id "123", name "Title" and place "Shelf 4". Missing fields
         /// become "".
         /// </summary>
-        private void LoadBooksList(IEnumerable<string> books)
+        private void LoadBooksList(IEnumerable<string> lines)
         {
-            foreach (var book in books)
+            foreach (var line in lines)
             {
-                var tagBName = book.Split(new []{App.Config.Delimiter}, StringSplitOptions.None);
-                if (tagBName.Length == 0) continue;
+                var fields = line.Split(new []{App.Config.Delimiter}, StringSplitOptions.None);
+                if (fields.Length == 0) continue;
 
-                var id = tagBName[0];
-                var name = tagBName.Length > 1 ? tagBName[1] : "";
-                var place = tagBName.Length > 2 ? tagBName[2] : "";
+                var id = fields[0];
+                var name = fields.Length > 1 ? fields[1] : "";
+                var place = fields.Length > 2 ? fields[2] : "";
 
-                var bd = new BookData {Name = name, Place = place, Id = id};
-                Books.Add(bd);
+                Books.Add(new BookData {Name = name, Place = place, Id = id});
             }
         }
 

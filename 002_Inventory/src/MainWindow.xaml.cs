@@ -72,7 +72,7 @@ namespace Inventory
         /// <summary>
         /// SNs already counted in EasToChangeCount.
         /// </summary>
-        private List<string> _tags = new List<string>();
+        private List<string> _easToChangeSns = new List<string>();
 
         public MainWindow()
         {
@@ -473,16 +473,16 @@ namespace Inventory
                 bool needEasChange = App.Config.CheckEas && tag.Eas == false;
                 if (needEasChange)
                 {
-                    // _tags keeps each SN counted once in EasToChangeCount. A repeat read of such
-                    // a tag returns here and is not passed on to newTag again.
-                    if (_tags.Any(x => x == tag.Sn)) return;
+                    // _easToChangeSns keeps each SN counted once in EasToChangeCount. A repeat read of
+                    // such a tag returns here and is not passed on to newTag again.
+                    if (_easToChangeSns.Any(x => x == tag.Sn)) return;
                     // This catches an EAS event that arrived before the tag itself was read.
                     if (_settedEasSns.Contains(tag.Sn))
                     {
                         tag.EasWasChanged = true;
                     }
                     EasToChangeCount += 1;
-                    _tags.Add(tag.Sn);
+                    _easToChangeSns.Add(tag.Sn);
                 }
                 if (App.Config.WriteDm) WritedDmCount = ReadedTags.Count(x => x.DmWasChanged);
                 newTag = tag;
@@ -601,7 +601,7 @@ namespace Inventory
             BadDmCount = 0;
             WritedDmCount = 0;
             storage.Clear();
-            _tags.Clear();
+            _easToChangeSns.Clear();
             tryCnt = 0;
             // Loaded books are put back into the storage after Clear so their names show in the
             // next run.
