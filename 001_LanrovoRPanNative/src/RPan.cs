@@ -88,11 +88,11 @@ namespace Lanrovo.RPan.Native
                     // Cleared before the reader call, so the caller's string is emptied even when
                     // false is returned.
                     inventoryString = "";
-                    List<string> serialsCount = new List<string>();
-                    if (!reader.GetSerialNumberList(serialsCount)) return false;
+                    List<string> serials = new List<string>();
+                    if (!reader.GetSerialNumberList(serials)) return false;
                     // Serials are joined with commas, e.g. "A1","B2" gives "A1,B2"; an empty list
                     // leaves an empty string and still returns true.
-                    for (int counter = 0; counter < serialsCount.Count; counter++) inventoryString += serialsCount[counter] + ",";
+                    for (int counter = 0; counter < serials.Count; counter++) inventoryString += serials[counter] + ",";
                     // Drops only the trailing separator added by the loop.
                     if (inventoryString.EndsWith(","))  inventoryString = inventoryString.Remove(inventoryString.Length - 1, 1);                    
                     return true;
@@ -168,11 +168,11 @@ namespace Lanrovo.RPan.Native
                 }            
         }
 
-        public static String ByteArrayToString(byte[] ba)
+        public static String ByteArrayToString(byte[] bytes)
         {
             // Hex digits with no separators, e.g. {0x0A,0xFF} gives "0AFF". Not exported to native
             // callers.
-            return BitConverter.ToString(ba).Replace("-", "");
+            return BitConverter.ToString(bytes).Replace("-", "");
         }
 
         [Obfuscation(Feature = "DllExport")]
@@ -183,11 +183,11 @@ namespace Lanrovo.RPan.Native
                 try
                 {
                     inventoryString = "";
-                    List<string> serialsCount = new List<string>();
+                    List<string> serials = new List<string>();
                     // Same comma-joined format as IDInventoryGet, but drawn from the reader's
                     // journal instead of tags currently in range.
-                    if (!reader.GetSerialsNumberListFromJournal(serialsCount)) return false;
-                    for (int counter = 0; counter < serialsCount.Count; counter++) inventoryString += serialsCount[counter] + ",";
+                    if (!reader.GetSerialsNumberListFromJournal(serials)) return false;
+                    for (int counter = 0; counter < serials.Count; counter++) inventoryString += serials[counter] + ",";
                     if (inventoryString.EndsWith(","))  inventoryString = inventoryString.Remove(inventoryString.Length - 1, 1);                    
                     return true;
                 }

@@ -117,15 +117,15 @@ namespace Inventory.Settings
 
                 // Only the first SettingsData element is read; a file without it throws and leaves
                 // the dictionary empty.
-                XmlNodeList books = doc.GetElementsByTagName("SettingsData")[0].ChildNodes;
-                foreach (XmlNode book in books)
+                XmlNodeList nodes = doc.GetElementsByTagName("SettingsData")[0].ChildNodes;
+                foreach (XmlNode node in nodes)
                 {
                     // On a duplicate element name the first occurrence wins.
-                    if(!Settings.ContainsKey(book.Name))
+                    if(!Settings.ContainsKey(node.Name))
                     {
                         // An empty element such as <Port/> gives an empty string rather than null.
-                        var val = book.HasChildNodes ? book.FirstChild.Value : "";
-                        Settings.Add(book.Name, val);
+                        var val = node.HasChildNodes ? node.FirstChild.Value : "";
+                        Settings.Add(node.Name, val);
                     }
                 }
                 
@@ -162,11 +162,11 @@ namespace Inventory.Settings
                 XmlDocument doc = new XmlDocument();
                 doc.Load(reader);
                 
-                XmlNodeList books = doc.GetElementsByTagName("SettingsData")[0].ChildNodes;
-                foreach (XmlNode book in books)
+                XmlNodeList nodes = doc.GetElementsByTagName("SettingsData")[0].ChildNodes;
+                foreach (XmlNode node in nodes)
                 {
-                    var val = book.HasChildNodes ? book.FirstChild.Value :"";
-                    Set(book.Name,val);
+                    var val = node.HasChildNodes ? node.FirstChild.Value :"";
+                    Set(node.Name,val);
                 }
 
                 reader.Close();
